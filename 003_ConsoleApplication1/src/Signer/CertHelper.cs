@@ -988,8 +988,7 @@ namespace VelvoBex {
                 SignedCms cmsList = new SignedCms();
                 cmsList.Decode(File.ReadAllBytes(cnipaFilePath));
                 cmsList.CheckSignature(true);
-                X509Certificate2 cnipaSigner = new X509Certificate2();
-                cnipaSigner.Import(VelvoBex.Properties.Resources.UfficioSicurezzaDigitPA);
+                X509Certificate2 cnipaSigner = new X509Certificate2(VelvoBex.Properties.Resources.UfficioSicurezzaDigitPA);
                 if (!cmsList.SignerInfos[0].Certificate.Thumbprint.Equals(cnipaSigner.Thumbprint))
                     throw new Exception("Firma effettuata con un certificato non previsto.");
 

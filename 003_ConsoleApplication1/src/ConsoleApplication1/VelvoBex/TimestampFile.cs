@@ -50,6 +50,8 @@ namespace VelvoBex
             digest.CopyTo(better_checksum, 2);
             //Genero un numero speciale <<Nonce>> da usare nella RICHIESTA della Timestamp.
             byte[] nonce_val = BitConverter.GetBytes(DateTime.Now.ToBinary());
+            //Primo byte tra 0x40 e 0x7F: il Nonce resta un INTEGER DER positivo e senza byte di riempimento.
+            nonce_val[0] = (byte)((nonce_val[0] & 0x3F) | 0x40);
             //Conversione Nonce in formato DER.  
             byte[] better_nonce_val = new byte[nonce_val.Length + 2];
             better_nonce_val[0] = 2;
@@ -570,8 +572,11 @@ namespace VelvoBex
         /// <param name="passWord">
         /// Password.
         /// </param>
+        /// <param name="serviceURL">
+        /// URL del servizio contatore delle marche.
+        /// </param>
         /// <returns></returns>
-        public static string InfocertTimeStampCounter(string userName, string passWord)
+        public static string InfocertTimeStampCounter(string userName, string passWord, string serviceURL = "https://marte.infocert.it/cdie/DtsService")
         {
             WebClient webClient = new WebClient();
             webClient.Proxy = WebRequest.DefaultWebProxy;
@@ -579,7 +584,7 @@ namespace VelvoBex
             webClient.Credentials = CredentialCache.DefaultCredentials;
             webClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
             string pdata = "fTIPO=CONTA-MARCA&fUSER=" + Uri.EscapeDataString(userName ?? string.Empty) + "&fPSW=" + Uri.EscapeDataString(passWord ?? string.Empty);
-            string result = webClient.UploadString("https://marte.infocert.it/cdie/DtsService", pdata);
+            string result = webClient.UploadString(serviceURL, pdata);
             Match descr = Regex.Match(result, @"DESCR = (.+)", RegexOptions.IgnoreCase);
             if (Regex.IsMatch(result, @"MSGNO = 100", RegexOptions.IgnoreCase) && descr.Success)
             {
