@@ -32,7 +32,7 @@ namespace JalreRex
       /// <param name="captionApplicativo"></param>
       public Sfoglia(string captionApplicativo)
       {
-         iDll = new DllWindows();
+         iDll = IDll.Crea();
           this.InitializeComponent();
           this.strApp = captionApplicativo.ToUpper();
       }

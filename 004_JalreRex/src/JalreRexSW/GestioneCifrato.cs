@@ -141,7 +141,7 @@ namespace JalreRex {
         #endregion
         #region "Costruttore / Distruttore"
         public GestioneCifrato() {
-            iDll = new DllWindows();
+            iDll = IDll.Crea();
         }
         #endregion
 

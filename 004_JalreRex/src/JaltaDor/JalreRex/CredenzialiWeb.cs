@@ -42,7 +42,7 @@ namespace JalreRex
 		public CredenzialiWeb(string captionApplicativo, int vista)
 		{
 			InitializeComponent();
-			iDll	= new DllWindows();
+			iDll	= IDll.Crea();
 			strApp	= captionApplicativo.ToUpper();
 			iVista	= vista;
 		}

@@ -152,7 +152,7 @@ namespace JalreRex
 
             GestioneCifrato gc = new GestioneCifrato();
             AggiornamentoDB aggDB = new AggiornamentoDB();
-            DllWindows dll = new DllWindows();
+            IDll dll = IDll.Crea();
             StringBuilder path = new StringBuilder(Path.Combine(gc.DeterminaPathCifrato(captionApplicativo),gc.NomeCifrato));
             
             if (Convert.ToBoolean(dll.WIsProtezioneSW(gc.DeterminaPathCifrato(captionApplicativo))))
@@ -615,7 +615,7 @@ namespace JalreRex
 
         public bool AggiornaDatiDaWeb(string prodotto, int modalita)
         {
-            vallarex.storm.BLL.DllWindows dll = new vallarex.storm.BLL.DllWindows();
+            vallarex.storm.BLL.IDll dll = vallarex.storm.BLL.IDll.Crea();
             string nomeFile = "wkidatisw.dat";
             string sdate;
             bool FinalResult;
@@ -779,7 +779,7 @@ namespace JalreRex
             using (GestioneCifrato gp = new GestioneCifrato())
             {
                 gp.PathCifrato = gp.DeterminaPathCifrato(captionApplicativo);
-                DllWindows dll = new DllWindows();
+                IDll dll = IDll.Crea();
                 if (Convert.ToBoolean(dll.WIsProtezioneSW(gp.DeterminaPathCifrato(captionApplicativo))))
                 {
                     // aggiunta per gestione cifrato

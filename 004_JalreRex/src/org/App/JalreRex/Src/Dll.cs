@@ -6,6 +6,16 @@ namespace vallarex.storm.BLL
 {
     public abstract class IDll
     {
+        /// <summary>
+        /// Crea la classe di controllo adatta al sistema: criptagrafici.so su Unix (Mono), criptagrafici.dll su Windows.
+        /// </summary>
+        public static IDll Crea()
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return new DllLinux();
+            return new DllWindows();
+        }
+
         public abstract int WGetModule2(StringBuilder sSistInfo, StringBuilder sModulo, StringBuilder sPathRoot, StringBuilder sLicenza);
 
         public abstract int WGetKeyDataToShow(StringBuilder sKeyValue, StringBuilder sKeyData);
