@@ -5,7 +5,7 @@ namespace Security.Tests
 {
     /// <summary>
     /// Una macchina di prova per JalreRex: la cartella di Windows ($WINDIR, dove si cercano i file .ini)
-    /// con [prodotto].ini, e la cartella licenza del prodotto. I file della cartella licenza hanno il nome
+    /// con [prodotto].ini, il prodotto corrente di JalreRexClass e la cartella licenza del prodotto. I file della cartella licenza hanno il nome
     /// che costruisce il codice (cartella + "\\" + nome).
     /// </summary>
     internal sealed class AmbienteProdotto
@@ -26,6 +26,8 @@ namespace Security.Tests
             Windows = Path.Combine(radice, "windows");
             Directory.CreateDirectory(Windows);
             Environment.SetEnvironmentVariable("WINDIR", Windows);
+            // Il prodotto corrente, come lo lasciano le chiamate precedenti dell'ospite.
+            JalreRex.JalreRexClass.captionApplicativo = prodotto;
             if (prodotto == "TUTTOMODELLI")
             {
                 Ini("[Parametri]\nPathModelli=" + radice + "/modelli\n");
