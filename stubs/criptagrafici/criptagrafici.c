@@ -9,6 +9,7 @@
 #include <dirent.h>
 #include <stdio.h>
 #include <string.h>
+#include <unistd.h>
 
 #define LetturaChiaveOK 0
 #define WarningChiaveDemo 1
@@ -138,26 +139,31 @@ int GetComputerOsSN(char *value)
     return leggi_riga("/etc/machine-id", value, LUNGHEZZA_MAX);
 }
 
-/* MAC della prima scheda di rete che non sia loopback, e il suo nome. */
+/* MAC della prima scheda di rete fisica (con dispositivo), altrimenti della prima che non sia loopback, e il suo nome. */
 int GetMACaddress(char *macAddr, char *nomescheda)
 {
-    DIR *d = opendir("/sys/class/net");
     struct dirent *e;
     char file[512];
-    int ret = ErrAperturaFile;
+    int ret = ErrAperturaFile, fisica;
     svuota(macAddr);
     svuota(nomescheda);
-    while (d && ret != LetturaChiaveOK && (e = readdir(d)) != NULL) {
-        if (e->d_name[0] == '.' || !strcmp(e->d_name, "lo"))
-            continue;
-        snprintf(file, sizeof(file), "/sys/class/net/%s/address", e->d_name);
-        if ((ret = leggi_riga(file, macAddr, LUNGHEZZA_MAX)) == LetturaChiaveOK && strcmp(macAddr, "00:00:00:00:00:00") == 0)
-            ret = ErrAperturaFile;
-        if (ret == LetturaChiaveOK)
-            snprintf(nomescheda, LUNGHEZZA_MAX, "%.199s", e->d_name);
+    for (fisica = 1; fisica >= 0 && ret != LetturaChiaveOK; fisica--) {
+        DIR *d = opendir("/sys/class/net");
+        while (d && ret != LetturaChiaveOK && (e = readdir(d)) != NULL) {
+            if (e->d_name[0] == '.' || !strcmp(e->d_name, "lo"))
+                continue;
+            snprintf(file, sizeof(file), "/sys/class/net/%s/device", e->d_name);
+            if (fisica && access(file, F_OK) != 0)
+                continue;
+            snprintf(file, sizeof(file), "/sys/class/net/%s/address", e->d_name);
+            if ((ret = leggi_riga(file, macAddr, LUNGHEZZA_MAX)) == LetturaChiaveOK && strcmp(macAddr, "00:00:00:00:00:00") == 0)
+                ret = ErrAperturaFile;
+            if (ret == LetturaChiaveOK)
+                snprintf(nomescheda, LUNGHEZZA_MAX, "%.199s", e->d_name);
+        }
+        if (d)
+            closedir(d);
     }
-    if (d)
-        closedir(d);
     return ret;
 }
 

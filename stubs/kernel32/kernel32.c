@@ -40,7 +40,8 @@ int GetVersionEx(OSVERSIONINFOEXA *info)
     return 1;
 }
 
-/* SM_SERVERR2 (89): questa macchina non e' Windows Server 2003 R2. */
+/* L'unica metrica chiesta dal codice e' SM_SERVERR2 (89): 0, questa macchina non e' Windows Server 2003 R2.
+ * Per un indice sconosciuto anche Windows risponde 0. */
 int GetSystemMetrics(int index)
 {
     return 0;
