@@ -5,8 +5,8 @@ namespace Security.Tests
 {
     /// <summary>
     /// Una macchina di prova per JalreRex: la cartella di Windows ($WINDIR, dove si cercano i file .ini)
-    /// con [prodotto].ini, il prodotto corrente di JalreRexClass e la cartella licenza del prodotto. I file della cartella licenza hanno il nome
-    /// che costruisce il codice (cartella + "\\" + nome).
+    /// con [prodotto].ini, il prodotto corrente di JalreRexClass e la cartella licenza del prodotto
+    /// (i test girano con MONO_IOMAP=all: i percorsi del codice con "\\" sono cartelle vere).
     /// </summary>
     internal sealed class AmbienteProdotto
     {
@@ -31,7 +31,7 @@ namespace Security.Tests
             if (prodotto == "TUTTOMODELLI")
             {
                 Ini("[Parametri]\nPathModelli=" + radice + "/modelli\n");
-                Cartella = radice + "/modelli\\P";
+                Cartella = Path.Combine(radice, "modelli", "P");
             }
             else
             {
@@ -40,7 +40,7 @@ namespace Security.Tests
             }
             Directory.CreateDirectory(Cartella);
             if (dataCredenziali != null)
-                File.WriteAllText(Nome("Credenziali.txt"), dataCredenziali + "\n\n\n\n\n\n");
+                File.WriteAllText(Path.Combine(Cartella, "Credenziali.txt"), dataCredenziali + "\n\n\n\n\n\n");
         }
 
         /// <summary>Scrive [prodotto].ini nella cartella di Windows.</summary>
@@ -49,13 +49,7 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(Windows, nome ?? Prodotto + ".ini"), contenuto);
         }
 
-        /// <summary>Il file della cartella licenza come lo nomina il codice.</summary>
-        public string Nome(string file)
-        {
-            return Cartella + "\\" + file;
-        }
-
-        /// <summary>Il file licenza, che il codice cerca con Path.Combine.</summary>
+        /// <summary>Il file licenza nella cartella del prodotto.</summary>
         public string Licenza
         {
             get { return Path.Combine(Cartella, "wkibusark.dat"); }

@@ -35,7 +35,8 @@ namespace Security.Tests
         [Fact]
         public void AttivaProtezioneSW_RestituisceIlRifiutoDelServer()
         {
-            AmbienteProdotto amb = new AmbienteProdotto("TESEO", AmbienteProdotto.Oggi);
+            // TUTTOMODELLI: endpointws.xml nella cartella PathModelli/P.
+            AmbienteProdotto amb = new AmbienteProdotto("TUTTOMODELLI", AmbienteProdotto.Oggi);
             amb.EndPoint(servizio.Porta);
             using (GestioneCifrato gc = new GestioneCifrato())
                 Assert.Equal("01Licenza inesistente", gc.AttivaProtezioneSW("W0000-1234", "01234567890"));
@@ -59,6 +60,7 @@ namespace Security.Tests
             using (GestioneCifrato gc = new GestioneCifrato())
             {
                 Assert.False(gc.GetCifrato());
+                Assert.Contains("Nome=SIAR", File.ReadAllText(Path.Combine(amb.Cartella, "Prodotto.ini")));
                 // Senza endpointws.xml GetParamEndPoint scrive l'indirizzo predefinito.
                 Assert.Contains("<wkinfocifrato>https://licenze.example/", File.ReadAllText(endpoint));
                 amb.EndPoint(servizio.Porta);

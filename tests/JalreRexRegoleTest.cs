@@ -17,7 +17,7 @@ namespace Security.Tests
         public void AggiornamentoDB_TabellaCredenziali_Modalita0E1()
         {
             AmbienteProdotto amb = new AmbienteProdotto("TUTTOMODELLI");
-            File.WriteAllText(amb.Nome("Credenziali.txt"), "20261201\nproxy\n8080\nDOM\nmario\nsegreta\n");
+            File.WriteAllText(Path.Combine(amb.Cartella, "Credenziali.txt"), "20261201\nproxy\n8080\nDOM\nmario\nsegreta\n");
             AggiornamentoDB db = new AggiornamentoDB();
 
             Assert.True(db.EsisteTabella("Credenziali"));
@@ -25,7 +25,11 @@ namespace Security.Tests
             db.AggiornaDatiTabella(new ArrayList { new DateTime(2026, 1, 2), "ignorato" }, 0);
             Assert.Equal(new object[] { "20260102", "proxy", "8080", "DOM", "mario", "segreta" }, db.LeggiDatiTabella().ToArray());
             db.AggiornaDatiTabella(new ArrayList { "20260103", "altro.proxy", "3128" }, 1);
-            Assert.Equal(new[] { "20260103", "altro.proxy", "3128", "DOM", "mario", "segreta" }, File.ReadAllLines(amb.Nome("Credenziali.txt")));
+            Assert.Equal(new[] { "20260103", "altro.proxy", "3128", "DOM", "mario", "segreta" }, File.ReadAllLines(Path.Combine(amb.Cartella, "Credenziali.txt")));
+            // Piu' campi del solito (attivazione accettata: 12): su file si tengono tutti.
+            db.AggiornaDatiTabella(new ArrayList { "20260104", "", "", "", "", "", "W123", "IT0123", "", "", "", "1" }, 1);
+            Assert.Equal(12, db.LeggiDatiTabella().Count);
+            Assert.Equal("1", db.LeggiDatiTabella()[11]);
 
             Assert.False(db.EsisteTabella("wkidatisw"));
             Assert.Empty(db.LeggiDatiTabella());
@@ -47,7 +51,7 @@ namespace Security.Tests
             Assert.Equal(12, dati.Count);
             Assert.Equal("W123", dati[6]);
             Assert.Equal("CAC-42", dati[10]);
-            byte[] cifrato = File.ReadAllBytes(amb.Nome("wkidatisw.dat"));
+            byte[] cifrato = File.ReadAllBytes(Path.Combine(amb.Cartella, "wkidatisw.dat"));
             Assert.DoesNotContain("W123", Encoding.UTF8.GetString(cifrato));
             using (CryptoFile cf = new CryptoFile())
                 Assert.StartsWith("20261210\nproxy\n", Encoding.UTF8.GetString(cf.FileDecryptHidden(cifrato)));
@@ -172,26 +176,22 @@ namespace Security.Tests
             Assert.Equal("/opt/teseo2", ini.IniReadValue("PATHNAMES", "HomeDir"));
             Assert.Equal("2", new IniFile(Path.Combine(amb.Windows, "prova.ini")).IniReadValue("Protezione", "Tipo Protezione"));
 
-            // Navigate legge wkisuite.config.xml sotto ProgramFiles (vuoto su Mono: cartella corrente).
-            string corrente = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Aiuti.CartellaTemp();
+            // Navigate legge wkisuite.config.xml sotto ProgramFiles (vuoto su Mono: /WKIQuatedor).
+            string valore = string.Empty;
+            Assert.True(ini.Navigate(0, "SYSTEM", "Complementary_Products", "Integration", "Path", ref valore));
+            Assert.Equal(string.Empty, valore);
+            string config = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\WKIQuatedor\wkisuite.config.xml";
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
             try
             {
-                string valore = string.Empty;
-                Assert.True(ini.Navigate(0, "SYSTEM", "Complementary_Products", "Integration", "Path", ref valore));
-                Assert.Equal(string.Empty, valore);
-                // Su Mono File.Exists vede il nome con le barre rovesciate, XmlDocument.Load il percorso con le barre.
-                string config = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\WKIQuatedor\wkisuite.config.xml";
-                Directory.CreateDirectory("WKIQuatedor");
                 File.WriteAllText(config, "<VallarexConfig><Product name=\"System\"><Section name=\"Complementary_Products\"><Key name=\"Integration\">" +
                     "<Attribute name=\"Path\" value=\"/opt/bpoint\" /></Key></Section></Product></VallarexConfig>");
-                File.Copy(config, "WKIQuatedor/wkisuite.config.xml");
                 Assert.True(ini.Navigate(0, "SYSTEM", "Complementary_Products", "Integration", "Path", ref valore));
                 Assert.Equal("/opt/bpoint", valore);
             }
             finally
             {
-                Environment.CurrentDirectory = corrente;
+                Directory.Delete(Path.GetDirectoryName(config), true);
             }
         }
     }

@@ -39,7 +39,7 @@ namespace Security.Tests
             Assert.Equal(string.Empty, azienda);
             Assert.True(protezione.Demo);
             Assert.Equal(string.Empty, protezione.NChiave ?? string.Empty);
-            Assert.Contains("Warning chiave demo", File.ReadAllText(amb.Nome("LogProtezione.txt")));
+            Assert.Contains("Warning chiave demo", File.ReadAllText(Path.Combine(amb.Cartella, "LogProtezione.txt")));
 
             // Protezione Gallevex: il controllo passa a Controllo_Protezione, gli oggetti COM mancano.
             amb.Ini("[Protezione]\nTipo Protezione=2\n");
@@ -60,7 +60,7 @@ namespace Security.Tests
 
             Assert.Equal(0, risultato);
             Assert.True(protezione.Demo);
-            string[] credenziali = File.ReadAllLines(amb.Nome("Credenziali.txt"));
+            string[] credenziali = File.ReadAllLines(Path.Combine(amb.Cartella, "Credenziali.txt"));
             Assert.Equal(AmbienteProdotto.Oggi, credenziali[0]);
             Assert.Equal("proxy.locale", credenziali[1]);
             Assert.Equal("3128", credenziali[2]);
@@ -87,7 +87,7 @@ namespace Security.Tests
             JalreRexClass protezione = new JalreRexClass();
 
             Assert.Equal(-1, protezione.AggiornareCifrato("TUTTOMODELLI"));
-            Assert.Equal("20200101", File.ReadAllLines(amb.Nome("Credenziali.txt"))[0]);
+            Assert.Equal("20200101", File.ReadAllLines(Path.Combine(amb.Cartella, "Credenziali.txt"))[0]);
             Assert.False(File.Exists(amb.Licenza));
         }
 
@@ -103,17 +103,17 @@ namespace Security.Tests
             Assert.Equal(1, finestre);
 
             // Modalita 2, data vecchia: tenta lo scarico, aggiorna la data, chiede le credenziali.
-            File.WriteAllText(amb.Nome("Credenziali.txt"), "20200101\n\n\n\n\n\n");
+            File.WriteAllText(Path.Combine(amb.Cartella, "Credenziali.txt"), "20200101\n\n\n\n\n\n");
             Aiuti.ConFinestre(() => Assert.False(protezione.AggiornaDatiDaWeb("TESEO", 2)), f => { finestre++; utente(f); });
             Assert.Equal(2, finestre);
-            Assert.Equal(AmbienteProdotto.Oggi, File.ReadAllLines(amb.Nome("Credenziali.txt"))[0]);
+            Assert.Equal(AmbienteProdotto.Oggi, File.ReadAllLines(Path.Combine(amb.Cartella, "Credenziali.txt"))[0]);
 
             // Modalita 2, data di sistema antecedente all'ultimo aggiornamento: demo, nessuno scarico.
-            File.WriteAllText(amb.Nome("Credenziali.txt"), DateTime.Now.AddDays(3).ToString("yyyyMMdd") + "\n\n\n\n\n\n");
+            File.WriteAllText(Path.Combine(amb.Cartella, "Credenziali.txt"), DateTime.Now.AddDays(3).ToString("yyyyMMdd") + "\n\n\n\n\n\n");
             File.WriteAllText(amb.Licenza, "licenza");
             Assert.False(protezione.AggiornaDatiDaWeb("TESEO", 2));
             Assert.True(protezione.Demo);
-            Assert.Contains("Data di sistema antecedente", File.ReadAllText(amb.Nome("LogProtezione.txt")));
+            Assert.Contains("Data di sistema antecedente", File.ReadAllText(Path.Combine(amb.Cartella, "LogProtezione.txt")));
         }
 
         [Fact]
@@ -239,14 +239,15 @@ namespace Security.Tests
 
             Assert.True(sfogliato);
             Assert.Equal(1, messaggi);
-            Assert.Equal("nuova licenza", File.ReadAllText(amb.Nome("wkibusark.dat")));
+            // Conferma copia il file dove GestioneCifrato legge la licenza.
+            Assert.Equal("nuova licenza", File.ReadAllText(amb.Licenza));
         }
 
         [Fact]
         public void VisualizzaInfoCredenziali_CaricaEConfermaLeCredenziali()
         {
             AmbienteProdotto amb = new AmbienteProdotto("TUTTOMODELLI");
-            File.WriteAllText(amb.Nome("Credenziali.txt"), "20261201\nproxy.vecchio\n8080\nDOMINIO\nmario\nsegreta\n");
+            File.WriteAllText(Path.Combine(amb.Cartella, "Credenziali.txt"), "20261201\nproxy.vecchio\n8080\nDOMINIO\nmario\nsegreta\n");
             string[] caricati = null;
 
             Aiuti.ConFinestre(() => new JalreRexClass().VisualizzaInfoCredenziali("TUTTOMODELLI", 1), f =>
@@ -257,7 +258,7 @@ namespace Security.Tests
             });
 
             Assert.Equal(new[] { "01/12/2026", "proxy.vecchio", "8080", "DOMINIO", "mario", "segreta" }, caricati);
-            Assert.Equal(new[] { AmbienteProdotto.Oggi, "proxy.nuovo", "8080", "DOMINIO", "mario", "segreta" }, File.ReadAllLines(amb.Nome("Credenziali.txt")));
+            Assert.Equal(new[] { AmbienteProdotto.Oggi, "proxy.nuovo", "8080", "DOMINIO", "mario", "segreta" }, File.ReadAllLines(Path.Combine(amb.Cartella, "Credenziali.txt")));
         }
     }
 }

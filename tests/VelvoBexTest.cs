@@ -129,6 +129,9 @@ namespace Security.Tests
         {
             string cartella = Aiuti.CartellaTemp();
             string lista = CertHelper.UpdateCNIPAFile(servizi.Base + "/cnipa/lista.html", Path.Combine(cartella, "certification_authorities_list.p7m"));
+            Assert.Equal(new[] { Path.Combine(cartella, "lista.p7m") }, Directory.GetFiles(cartella));
+            // La stessa lista: nessun nuovo scarico (che cancellerebbe il file appena scaricato).
+            Assert.Equal(lista, CertHelper.UpdateCNIPAFile(servizi.Base + "/cnipa/lista.html", lista));
             Assert.True(File.Exists(lista));
             CertHelper.UpdateCNIPACertificates(lista);
 

@@ -47,11 +47,24 @@ int GetSystemMetrics(int index)
     return 0;
 }
 
+/* Percorso di Windows su questo file system: "\\" separa le cartelle come "/". */
+static void percorso(const char *file, char *out, size_t size)
+{
+    char *c;
+    snprintf(out, size, "%s", file);
+    for (c = out; *c; c++)
+        if (*c == '\\') *c = '/';
+}
+
 /* Percorso breve: su questo file system coincide con quello lungo; 0 se il file non esiste. */
 int GetShortPathName(const char *path, char *shortPath, int size)
 {
+    char nome[4096];
     int len;
-    if (path == NULL || access(path, F_OK) != 0)
+    if (path == NULL)
+        return 0;
+    percorso(path, nome, sizeof(nome));
+    if (access(nome, F_OK) != 0)
         return 0;
     len = (int)strlen(path);
     if (len + 1 > size)
@@ -65,7 +78,7 @@ static void ini_path(const char *file, char *out, size_t size)
 {
     const char *dir = getenv("WINDIR");
     if (strchr(file, '/') || strchr(file, '\\'))
-        snprintf(out, size, "%s", file);
+        percorso(file, out, size);
     else
         snprintf(out, size, "%s/%s", dir && *dir ? dir : ".", file);
 }

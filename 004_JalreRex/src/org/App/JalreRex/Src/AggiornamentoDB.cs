@@ -99,6 +99,9 @@ namespace vallarex.storm.BLL
             if (!UsaDatabase())
             {
                 ArrayList campi = CampiCompleti(tabella, LeggiFile(tabella));
+                // Un file non ha colonne fisse: si tengono tutti i campi passati.
+                while (campi.Count < numeroDaAggiornare)
+                    campi.Add(string.Empty);
                 for (int i = 0; i < numeroDaAggiornare && i < dati.Count; i++)
                     campi[i] = dati[i] is DateTime ? ((DateTime)dati[i]).ToString("yyyyMMdd") : Convert.ToString(dati[i]);
                 ScriviFile(tabella, campi);
