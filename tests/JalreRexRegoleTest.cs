@@ -178,7 +178,7 @@ namespace Security.Tests
 
             // Navigate legge wkisuite.config.xml sotto ProgramFiles (vuoto su Mono: /WKIQuatedor).
             string valore = string.Empty;
-            Assert.True(ini.Navigate(0, "SYSTEM", "Complementary_Products", "Integration", "Path", ref valore));
+            Assert.False(ini.Navigate(0, "SYSTEM", "Complementary_Products", "Integration", "Path", ref valore));
             Assert.Equal(string.Empty, valore);
             string config = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\WKIQuatedor\wkisuite.config.xml";
             Directory.CreateDirectory(Path.GetDirectoryName(config));

@@ -40,6 +40,8 @@ namespace Security.Tests
             Assert.True(protezione.Demo);
             Assert.Equal(string.Empty, protezione.NChiave ?? string.Empty);
             Assert.Contains("Warning chiave demo", File.ReadAllText(Path.Combine(amb.Cartella, "LogProtezione.txt")));
+            // La prova di TLS 1.2 fallita (qui non c'e' il server) non toglie TLS 1.2 al processo.
+            Assert.True(System.Net.ServicePointManager.SecurityProtocol.HasFlag(System.Net.SecurityProtocolType.Tls12));
 
             // Protezione Gallevex: il controllo passa a Controllo_Protezione, gli oggetti COM mancano.
             amb.Ini("[Protezione]\nTipo Protezione=2\n");

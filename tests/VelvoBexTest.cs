@@ -68,7 +68,15 @@ namespace Security.Tests
             TimestampInfo marca = Assert.Single(info.Timestamps);
             Assert.Equal("CN=Sostituto CA accreditata, O=Sostituto CA, C=IT", marca.IssuerName);
             Assert.InRange(marca.GeneralizedTime, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(5));
+            Assert.Equal(DateTimeKind.Utc, marca.GeneralizedTime.Kind);
             Assert.Empty(info.Signatures);
+
+            // Risposta della TSA in due pezzi, con e senza lunghezza (chunked), e orario con le frazioni di secondo.
+            foreach (string opzioni in new[] { "?invio=pezzi", "?invio=chunked&frazioni" })
+            {
+                marca = Assert.Single(SignedFileInfo.Load(TimeStamper.StampData(Contenuto, servizi.Tsa + opzioni, "utente", "segreta")).Timestamps);
+                Assert.InRange(marca.GeneralizedTime, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(5));
+            }
         }
 
         [Fact]
@@ -133,6 +141,8 @@ namespace Security.Tests
             // La stessa lista: nessun nuovo scarico (che cancellerebbe il file appena scaricato).
             Assert.Equal(lista, CertHelper.UpdateCNIPAFile(servizi.Base + "/cnipa/lista.html", lista));
             Assert.True(File.Exists(lista));
+            // Link relativo, e lista assente con lo stesso nome del file scaricato: il file scaricato resta.
+            Assert.True(File.Exists(CertHelper.UpdateCNIPAFile(servizi.Base + "/cnipa/relativa.html", Path.Combine(Aiuti.CartellaTemp(), "lista.p7m"))));
             CertHelper.UpdateCNIPACertificates(lista);
 
             X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);

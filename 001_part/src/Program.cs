@@ -59,7 +59,7 @@ namespace GetOS
                     if (osVersionInfo.dwMinorVersion < 1)
                         return String.Empty;
                     else
-                        if (osVersionInfo.dwMinorVersion == 1)
+                        if (osVersionInfo.dwMinorVersion == 1 || osVersionInfo.wProductType == VER_NT_WORKSTATION)
                         {
                             if (osVersionInfo.wServicePackMajor == 2)
                                 os = "XPSP2";
@@ -130,6 +130,7 @@ namespace GetOS
             lw.WriteOnlyMessage(osVersionInfo.wSuiteMask.ToString());
             lw.WriteOnlyMessage(osVersionInfo.wProductType.ToString());
             lw.WriteOnlyMessage(osVersionInfo.wReserved.ToString());
+            lw.Close();
         }
     }
 

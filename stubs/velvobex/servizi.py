@@ -2,15 +2,17 @@
 """
 SOSTITUTO (stand-in) dei servizi esterni usati da VelvoBex, su 127.0.0.1:
 - la TSA di InfoCert (POST /cdie/HttpService, autenticazione Basic): la marca temporale RFC 3161 la fa
-  davvero `openssl ts -reply` con un certificato TSA di prova emesso da una CA di prova;
+  davvero `openssl ts -reply` con un certificato TSA di prova emesso da una CA di prova; con ?frazioni l'orario
+  ha le frazioni di secondo, con ?invio=pezzi la risposta arriva in due pezzi, con ?invio=chunked anche senza lunghezza;
 - il contatore delle marche di InfoCert (POST /cdie/DtsService, fTIPO=CONTA-MARCA): le marche rimaste
   sul conto, che scendono a ogni marca emessa;
 - la pagina del CNIPA (GET /cnipa/lista.html) con il link alla lista dei certificati: uno zip dei
   certificati delle CA di prova, firmato CMS con la chiave del sostituto UfficioSicurezzaDigitPA
-  (stubs/velvobex/digitpa.key). GET /cnipa/altra.html porta a una lista firmata da un altro certificato.
+  (stubs/velvobex/digitpa.key). GET /cnipa/altra.html porta a una lista firmata da un altro certificato,
+  GET /cnipa/relativa.html alla stessa lista con un link relativo.
 Uso: servizi.py --port 0 --account utente:password:marche [...]; stampa "pronto <porta>" quando ascolta.
 """
-import argparse, base64, os, subprocess, sys, tempfile, threading, urllib.parse, zipfile
+import argparse, base64, os, subprocess, sys, tempfile, threading, time, urllib.parse, zipfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 QUI = os.path.dirname(os.path.abspath(__file__))
@@ -59,10 +61,11 @@ class Servizi:
         with open(p("serial"), "w") as f:
             f.write("01\n")
         with open(p("ts.cnf"), "w") as f:
-            f.write("[tsa]\ndefault_tsa=tsa1\n[tsa1]\ndir=%s\nserial=$dir/serial\ncrypto_device=builtin\n"
-                    "signer_cert=$dir/tsa.crt\ncerts=$dir/ca.crt\nsigner_key=$dir/tsa.key\nsigner_digest=sha256\n"
-                    "default_policy=%s\ndigests=sha256\naccuracy=secs:1\nordering=yes\ntsa_name=yes\n"
-                    "ess_cert_id_chain=no\ness_cert_id_alg=sha256\n" % (cartella, POLICY))
+            tsa = ("dir=%s\nserial=$dir/serial\ncrypto_device=builtin\n"
+                   "signer_cert=$dir/tsa.crt\ncerts=$dir/ca.crt\nsigner_key=$dir/tsa.key\nsigner_digest=sha256\n"
+                   "default_policy=%s\ndigests=sha256\naccuracy=secs:1\nordering=yes\ntsa_name=yes\n"
+                   "ess_cert_id_chain=no\ness_cert_id_alg=sha256\n" % (cartella, POLICY))
+            f.write("[tsa]\ndefault_tsa=tsa1\n[tsa1]\n" + tsa + "[frazioni]\n" + tsa + "clock_precision_digits=6\n")
         # Lista CNIPA: zip dei certificati delle CA, firmato dal sostituto DigitPA e, per prova, da un altro.
         with zipfile.ZipFile(p("lista.zip"), "w") as z:
             z.writestr("SostitutoCA.cer", openssl("x509", "-in", p("ca.crt"), "-outform", "DER"))
@@ -74,13 +77,14 @@ class Servizi:
             openssl("cms", "-sign", "-binary", "-nodetach", "-in", p("lista.zip"), "-outform", "DER",
                     "-signer", cert, "-inkey", chiave, "-out", p(nome))
 
-    def marca(self, query):
+    def marca(self, query, frazioni=False):
         p = lambda nome: os.path.join(self.dir, nome)
         with self.lock:
             with open(p("query.tsq"), "wb") as f:
                 f.write(con_cert_req(query))
             try:
-                return openssl("ts", "-reply", "-config", p("ts.cnf"), "-queryfile", p("query.tsq"))
+                return openssl("ts", "-reply", "-config", p("ts.cnf"), "-queryfile", p("query.tsq"),
+                               *(["-section", "frazioni"] if frazioni else []))
             except subprocess.CalledProcessError:
                 return RIFIUTO
 
@@ -88,12 +92,22 @@ class Servizi:
 class Gestore(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
 
-    def rispondi(self, codice, corpo, tipo):
+    def rispondi(self, codice, corpo, tipo, invio=""):
+        """invio: "" tutto insieme; "pezzi" in due pezzi con Content-Length; "chunked" in due pezzi senza lunghezza."""
         self.send_response(codice)
         self.send_header("Content-Type", tipo)
-        self.send_header("Content-Length", str(len(corpo)))
+        if invio == "chunked":
+            self.send_header("Transfer-Encoding", "chunked")
+        else:
+            self.send_header("Content-Length", str(len(corpo)))
         self.end_headers()
-        self.wfile.write(corpo)
+        meta = len(corpo) // 2
+        for i, pezzo in enumerate([corpo[:meta], corpo[meta:]] if invio else [corpo]):
+            if i:
+                time.sleep(0.2)
+            self.wfile.write(b"%x\r\n%s\r\n" % (len(pezzo), pezzo) if invio == "chunked" else pezzo)
+        if invio == "chunked":
+            self.wfile.write(b"0\r\n\r\n")
 
     def conto(self, utente, password):
         s = self.server.servizi
@@ -102,7 +116,9 @@ class Gestore(BaseHTTPRequestHandler):
     def do_POST(self):
         s = self.server.servizi
         corpo = self.rfile.read(int(self.headers.get("Content-Length", 0)))
-        if self.path.endswith("/HttpService"):
+        percorso, _, query = self.path.partition("?")
+        opzioni = urllib.parse.parse_qs(query, keep_blank_values=True)
+        if percorso.endswith("/HttpService"):
             auth = self.headers.get("Authorization", "")
             utente, _, password = (base64.b64decode(auth[6:]).decode("latin-1") if auth.startswith("Basic ") else "").partition(":")
             if self.conto(utente, password) is None:
@@ -111,9 +127,9 @@ class Gestore(BaseHTTPRequestHandler):
                 rimaste = s.conti[utente][1]
                 if rimaste > 0:
                     s.conti[utente][1] -= 1
-            risposta = s.marca(corpo) if rimaste > 0 else RIFIUTO
-            return self.rispondi(200, risposta, "application/timestamp-reply")
-        if self.path.endswith("/DtsService"):
+            risposta = s.marca(corpo, "frazioni" in opzioni) if rimaste > 0 else RIFIUTO
+            return self.rispondi(200, risposta, "application/timestamp-reply", opzioni.get("invio", [""])[0])
+        if percorso.endswith("/DtsService"):
             campi = urllib.parse.parse_qs(corpo.decode("ascii"))
             prendi = lambda k: campi.get(k, [""])[0]
             utente = self.conto(prendi("fUSER"), prendi("fPSW"))
@@ -126,13 +142,14 @@ class Gestore(BaseHTTPRequestHandler):
 
     def do_GET(self):
         s = self.server.servizi
-        pagine = {"/cnipa/lista.html": "lista.p7m", "/cnipa/altra.html": "altra_lista.p7m"}
         base = "http://127.0.0.1:%d/cnipa/" % self.server.server_address[1]
+        pagine = {"/cnipa/lista.html": base + "lista.p7m", "/cnipa/altra.html": base + "altra_lista.p7m",
+                  "/cnipa/relativa.html": "lista.p7m"}
         if self.path in pagine:
-            html = '<html><body><a href="%s%s">Lista dei certificati</a></body></html>' % (base, pagine[self.path])
+            html = '<html><body><a href="%s">Lista dei certificati</a></body></html>' % pagine[self.path]
             return self.rispondi(200, html.encode("ascii"), "text/html")
         nome = self.path.rsplit("/", 1)[-1]
-        if self.path.startswith("/cnipa/") and nome in pagine.values():
+        if self.path.startswith("/cnipa/") and nome in ("lista.p7m", "altra_lista.p7m"):
             with open(os.path.join(s.dir, nome), "rb") as f:
                 return self.rispondi(200, f.read(), "application/pkcs7-mime")
         self.rispondi(404, b"", "text/plain")

@@ -793,6 +793,8 @@ namespace VelvoBex {
 
             bool hasCRLDistrPoints = false;
 
+            bool hasExtendedKeyUsage = false;
+
             bool hasAuthorityKeyIden = false;
 
             bool hasSubjectKeyIden = false;
@@ -848,7 +850,7 @@ namespace VelvoBex {
 
                     case "2.5.29.37":
 
-                        hasCRLDistrPoints = true;
+                        hasExtendedKeyUsage = true;
 
                         int pos;
                         try {
@@ -863,7 +865,17 @@ namespace VelvoBex {
 
                         if (!extension.Critical)
 
-                            throw new System.Security.Cryptography.CryptographicException("Il certificato della marca temporale non ha l'estensione \"authorityKeyIdentifier\" marcata critica.");
+                            throw new System.Security.Cryptography.CryptographicException("Il certificato della marca temporale non ha l'estensione \"extendedKeyUsage\" marcata critica.");
+
+                        break;
+
+                    case "2.5.29.31":
+
+                        hasCRLDistrPoints = true;
+
+                        if (extension.Critical)
+
+                            throw new System.Security.Cryptography.CryptographicException("Il certificato della marca temporale ha erroneamente l'estensione \"crlDistributionPoints\" marcata critica.");
 
                         break;
 
@@ -947,6 +959,10 @@ namespace VelvoBex {
 
                 throw new System.Security.Cryptography.CryptographicException("Il certificato della marca temporale non ha l'estensione \"crlDistributionPoints\".");
 
+            if (!hasExtendedKeyUsage)
+
+                throw new System.Security.Cryptography.CryptographicException("Il certificato della marca temporale non ha l'estensione \"extendedKeyUsage\".");
+
             if (!hasAuthorityKeyIden)
 
                 throw new System.Security.Cryptography.CryptographicException("Il certificato della marca temporale non ha l'estensione \"authorityKeyIdentifier\".");
@@ -1028,7 +1044,7 @@ namespace VelvoBex {
             Match url = Regex.Match(downloadPageSourceCode, @"href=""(.+)""", RegexOptions.IgnoreCase);
             if (!url.Success)
                 throw new Exception("Non è presente il link al file della lista dei certificati nella pagina del CNIPA all'url specificato.");
-            Uri newCNIPAUri = new Uri(url.Groups[1].ToString());
+            Uri newCNIPAUri = new Uri(url.Groups[1].ToString(), UriKind.RelativeOrAbsolute);
 
             if (!newCNIPAUri.IsAbsoluteUri)
                 newCNIPAUri = new Uri(cnipaUri, newCNIPAUri);
@@ -1044,7 +1060,8 @@ namespace VelvoBex {
                 else
                     loadCNIPACertificates(newCNIPAFilePath);  // verifico anche la firma
 
-                if (File.Exists(cnipaFilePath))
+                // con lo stesso nome il file appena scaricato ha gia' preso il posto del vecchio
+                if (File.Exists(cnipaFilePath) && !cnipaFileName.Equals(Path.GetFileName(cnipaFilePath)))
                     File.Delete(cnipaFilePath);
                 return newCNIPAFilePath;
             } else

@@ -58,7 +58,7 @@ namespace JalreRex
             {
                 File.AppendAllText(mypath, System.DateTime.Now.ToShortDateString() + " (" + DateTime.Now.ToLongTimeString() + ") > SetTLSType - TLS 1.2 FAILED" + "\n");
                 File.AppendAllText(mypath, System.DateTime.Now.ToShortDateString() + " (" + DateTime.Now.ToLongTimeString() + ") > SetTLSType - TLS 1.0 TRYING" + "\n");
-                ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12 | System.Net.SecurityProtocolType.Tls;
                 ret = TestSecurityProtocol();
             }
             catch

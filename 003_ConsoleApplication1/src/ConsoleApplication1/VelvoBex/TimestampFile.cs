@@ -96,10 +96,16 @@ namespace VelvoBex
             {
                 throw new Exception("Non c'è risposta alla richiesta di creazione della marca temporale.");
             }
-            byte[] pkiResponse = new byte[response.ContentLength];
+            byte[] pkiResponse;
             using (BufferedStream bsIn = new BufferedStream(response.GetResponseStream()))
             {
-                if (bsIn.Read(pkiResponse, 0, Convert.ToInt32(response.ContentLength)) < response.ContentLength)
+                //Leggo tutta la risposta, anche se arriva a pezzi o senza lunghezza (ContentLength -1).
+                using (MemoryStream letti = new MemoryStream())
+                {
+                    bsIn.CopyTo(letti);
+                    pkiResponse = letti.ToArray();
+                }
+                if (pkiResponse.Length < response.ContentLength)
                 {
                     throw new Exception("Errore nella ricezione della marca temporale.");
                 }

@@ -29,7 +29,7 @@ namespace VelvoBex
             int tagPosition = ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.SequenceFirstTagPosition(tstInfo, 0))));
             SerialNumber = BitConverter.ToString(ASN1DERHelper.TagValue(tstInfo, tagPosition));
             tagPosition = ASN1DERHelper.NextTagPosition(tstInfo, tagPosition);
-            GeneralizedTime = DateTime.ParseExact(Encoding.ASCII.GetString(ASN1DERHelper.TagValue(tstInfo, tagPosition)), @"yyyyMMddHHmmss\Z", System.Globalization.CultureInfo.InvariantCulture);
+            GeneralizedTime = DateTime.ParseExact(Encoding.ASCII.GetString(ASN1DERHelper.TagValue(tstInfo, tagPosition)), new[] { @"yyyyMMddHHmmss\Z", @"yyyyMMddHHmmss.FFFFFFF\Z" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal);
         }
 
         /// <summary>

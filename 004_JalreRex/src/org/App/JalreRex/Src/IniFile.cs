@@ -67,6 +67,7 @@ namespace Ini
                                     ref string attributeValue)
         {
             string path = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            bool trovato = false;
 
             /* carica il documento di proprietà */
             if (File.Exists(path + @"\WKIQuatedor\wkisuite.config.xml"))
@@ -134,6 +135,7 @@ namespace Ini
                                                                                 {
                                                                                     attributeValue =
                                                                                         keyNode.ChildNodes.Item(attributeIdx).Attributes.GetNamedItem(IniFile.LC_VALUE).Value;
+                                                                                    trovato = true;
                                                                                 }
                                                                                 else
                                                                                 {
@@ -158,7 +160,7 @@ namespace Ini
                 }
                 catch (XmlException) { }
             }
-            return true;
+            return trovato;
         }
     }
 }
