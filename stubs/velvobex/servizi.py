@@ -17,7 +17,7 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 QUI = os.path.dirname(os.path.abspath(__file__))
 RADICE = os.path.dirname(os.path.dirname(QUI))
-DIGITPA_CER = os.path.join(RADICE, "003_ConsoleApplication1/src/ConsoleApplication1/Resources/UfficioSicurezzaDigitPA.cer")
+DIGITPA_CER = os.path.join(RADICE, "003_ConsoleApplication1/src/VelvoBex/Resources/UfficioSicurezzaDigitPA.cer")
 POLICY = "1.3.6.1.4.1.99999.1.1"
 RIFIUTO = bytes([0x30, 0x05, 0x30, 0x03, 0x02, 0x01, 0x02])  # TimeStampResp con PKIStatus rejection
 
