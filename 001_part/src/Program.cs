@@ -47,7 +47,6 @@ namespace GetOS
         {
             String os = String.Empty;
             OSVERSIONINFOEX osVersionInfo = new OSVERSIONINFOEX();
-            OperatingSystem osInfo = Environment.OSVersion;
             osVersionInfo.dwOSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFOEX));
             if (!GetVersionEx(ref osVersionInfo))
                 return String.Empty;
@@ -85,7 +84,7 @@ namespace GetOS
                 case 6:
                     if (osVersionInfo.dwMinorVersion == 0)
                     {
-                        if (osVersionInfo.wProductType == 1)
+                        if (osVersionInfo.wProductType == VER_NT_WORKSTATION)
                             os = "VISTA";
                         else
                             if (osVersionInfo.wServicePackMajor == 2)
@@ -95,7 +94,7 @@ namespace GetOS
                     }
                     if (osVersionInfo.dwMinorVersion == 1)
                     {
-                        if (osVersionInfo.wProductType == 1)
+                        if (osVersionInfo.wProductType == VER_NT_WORKSTATION)
                             os = "SEVEN";
                         else
                             os = "2008R2";
@@ -113,7 +112,6 @@ namespace GetOS
         {
             String os = String.Empty;
             OSVERSIONINFOEX osVersionInfo = new OSVERSIONINFOEX();
-            OperatingSystem osInfo = Environment.OSVersion;
             LogWriter lw = new LogWriter(Nomefile);
             osVersionInfo.dwOSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFOEX));
             if (!GetVersionEx(ref osVersionInfo))
