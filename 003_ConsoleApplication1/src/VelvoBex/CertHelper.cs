@@ -30,8 +30,7 @@ namespace VelvoBex {
 
             public static SafeCertContextHandle InvalidHandle {
                 get {
-                    SafeCertContextHandle invalidHandle = new SafeCertContextHandle(IntPtr.Zero);
-                    return invalidHandle;
+                    return new SafeCertContextHandle(IntPtr.Zero);
                 }
             }
 
@@ -56,8 +55,7 @@ namespace VelvoBex {
 
             public static SafeCertChainEngineHandle InvalidHandle {
                 get {
-                    SafeCertChainEngineHandle invalidHandle = new SafeCertChainEngineHandle(IntPtr.Zero);
-                    return invalidHandle;
+                    return new SafeCertChainEngineHandle(IntPtr.Zero);
                 }
             }
 
@@ -82,8 +80,7 @@ namespace VelvoBex {
 
             public static SafeCertChainHandle InvalidHandle {
                 get {
-                    SafeCertChainHandle invalidHandle = new SafeCertChainHandle(IntPtr.Zero);
-                    return invalidHandle;
+                    return new SafeCertChainHandle(IntPtr.Zero);
                 }
             }
 
@@ -109,8 +106,7 @@ namespace VelvoBex {
 
             public static SafeCertStoreHandle InvalidHandle {
                 get {
-                    SafeCertStoreHandle invalidHandle = new SafeCertStoreHandle(IntPtr.Zero);
-                    return invalidHandle;
+                    return new SafeCertStoreHandle(IntPtr.Zero);
                 }
             }
 
@@ -327,8 +323,8 @@ namespace VelvoBex {
         internal static void VerifyCertificate(X509Certificate2 certificate, X509RevocationMode revocationMode, DateTime verificationTime, string cnipaFilePath) {
 
             // Duplico l'handle del certificato
-            SafeCertContextHandle safeCertileContextHandle = CertDuplicateCertificateContext(certificate.Handle);
-            if (safeCertileContextHandle == null || safeCertileContextHandle.IsInvalid)
+            SafeCertContextHandle safeCertificateContextHandle = CertDuplicateCertificateContext(certificate.Handle);
+            if (safeCertificateContextHandle == null || safeCertificateContextHandle.IsInvalid)
                 throw new ArgumentException("certificate");
 
             // Creo l'oggetto che permette di accedere ai certificati nelle trusted store
@@ -412,7 +408,7 @@ namespace VelvoBex {
             SafeCertChainHandle safeCertChainHandle = SafeCertChainHandle.InvalidHandle;
             // Richiamo la funzione statica della CryptoAPI
 
-            if (!CertGetCertificateChain(safeCertChainEngineHandle, safeCertileContextHandle, ref verificationFileTime, SafeCertStoreHandle.InvalidHandle, ref CERT_CHAIN_PARA, flags, IntPtr.Zero, ref safeCertChainHandle))
+            if (!CertGetCertificateChain(safeCertChainEngineHandle, safeCertificateContextHandle, ref verificationFileTime, SafeCertStoreHandle.InvalidHandle, ref CERT_CHAIN_PARA, flags, IntPtr.Zero, ref safeCertChainHandle))
                 throw new System.Security.Cryptography.CryptographicException(Marshal.GetHRForLastWin32Error());
 
             CERT_CHAIN_POLICY_PARA CERT_CHAIN_POLICY_PARA = new CERT_CHAIN_POLICY_PARA();
@@ -687,12 +683,12 @@ namespace VelvoBex {
 
                                         int anni = 0;
                                         for (int i = 0; i < value.Length; i++) {
-                                            int mdc = 1;
+                                            int peso = 1;
                                             for (int j = 1; j <= i; j++) {
-                                                mdc *= 256;
+                                                peso *= 256;
                                             }
 
-                                            anni += value[i] * mdc;
+                                            anni += value[i] * peso;
                                         }
 
                                         if (anni >= 20)

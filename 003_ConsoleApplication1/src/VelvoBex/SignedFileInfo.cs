@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 namespace VelvoBex
 {
     /// <summary>
-    /// Informazioni su builk contenuto firmato.
+    /// Informazioni su un contenuto firmato.
     /// </summary>
     public class SignedFileInfo
     {
@@ -97,7 +97,7 @@ namespace VelvoBex
         }
 
         /// <summary>
-        /// Caricamento informazioni su askContent a partire dal contenuto del sorgente.
+        /// Caricamento informazioni sul contenuto firmato a partire dal contenuto del sorgente.
         /// </summary>
         /// <param name="content">
         /// Contenuto firmato.
@@ -111,7 +111,7 @@ namespace VelvoBex
         }
 
         /// <summary>
-        /// Caricamento informazioni su askContent a partire dal contenuto del file specificato dal parametro <paramref name="filePath"/>.
+        /// Caricamento informazioni sul contenuto firmato a partire dal contenuto del file specificato dal parametro <paramref name="filePath"/>.
         /// </summary>
         /// <param name="filePath">
         /// Path completo del file che contiene il contenuto firmato.

@@ -39,43 +39,43 @@ namespace VelvoBex
             //Throw an exception if the content is not available.
             if (content == null || content.Length == 0) throw new ArgumentException("Contenuto da marcare temporalmente vuoto o non specificato.", nameof(content));
             //Algoritmo di hash SHA-256 in formato DER.
-            byte[] SHA256 = CryptoConfig.EncodeOID("2.16.840.1.101.3.4.2.1");
+            byte[] hashAlgorithm = CryptoConfig.EncodeOID("2.16.840.1.101.3.4.2.1");
             //Calcolo impronta.
             SHA256Managed sha256 = new SHA256Managed();
             byte[] digest = sha256.ComputeHash(content);
             //Conversione checksum da mandare alla TSA in formato DER.
-            byte[] better_checksum = new byte[digest.Length + 2];
-            better_checksum[0] = 4;                            
-            better_checksum[1] = BitConverter.GetBytes(digest.Length)[0];      
-            digest.CopyTo(better_checksum, 2);
+            byte[] hashedMessage = new byte[digest.Length + 2];
+            hashedMessage[0] = 4;                            
+            hashedMessage[1] = BitConverter.GetBytes(digest.Length)[0];      
+            digest.CopyTo(hashedMessage, 2);
             //Genero un numero speciale <<Nonce>> da usare nella RICHIESTA della Timestamp.
             byte[] nonce_val = BitConverter.GetBytes(DateTime.Now.ToBinary());
             //Primo byte tra 0x40 e 0x7F: il Nonce resta un INTEGER DER positivo e senza byte di riempimento.
             nonce_val[0] = (byte)((nonce_val[0] & 0x3F) | 0x40);
             //Conversione Nonce in formato DER.  
-            byte[] better_nonce_val = new byte[nonce_val.Length + 2];
-            better_nonce_val[0] = 2;
-            better_nonce_val[1] = BitConverter.GetBytes(nonce_val.Length)[0];
-            nonce_val.CopyTo(better_nonce_val, 2);
+            byte[] nonce = new byte[nonce_val.Length + 2];
+            nonce[0] = 2;
+            nonce[1] = BitConverter.GetBytes(nonce_val.Length)[0];
+            nonce_val.CopyTo(nonce, 2);
             //Scrivo la sequenza ASN.1 della richiesta Timestamp. VERSIONE 1
             byte[] output;
             using (MemoryStream stamp_req = new MemoryStream())
             {
                 //Scrivo byte iniziali ASN.1 definiti nell'RFC3161.
                 stamp_req.WriteByte(48);
-                stamp_req.WriteByte(BitConverter.GetBytes(better_nonce_val.Length + better_checksum.Length + SHA256.Length + 9)[0]);
+                stamp_req.WriteByte(BitConverter.GetBytes(nonce.Length + hashedMessage.Length + hashAlgorithm.Length + 9)[0]);
                 stamp_req.WriteByte(2);
                 stamp_req.WriteByte(1);
                 stamp_req.WriteByte(1);
                 stamp_req.WriteByte(48);
-                stamp_req.WriteByte(BitConverter.GetBytes(better_checksum.Length + SHA256.Length + 4)[0]);
+                stamp_req.WriteByte(BitConverter.GetBytes(hashedMessage.Length + hashAlgorithm.Length + 4)[0]);
                 stamp_req.WriteByte(48);
-                stamp_req.WriteByte(BitConverter.GetBytes(SHA256.Length + 2)[0]);
-                stamp_req.Write(SHA256, 0, SHA256.Length);
+                stamp_req.WriteByte(BitConverter.GetBytes(hashAlgorithm.Length + 2)[0]);
+                stamp_req.Write(hashAlgorithm, 0, hashAlgorithm.Length);
                 stamp_req.WriteByte(5);
                 stamp_req.WriteByte(0);
-                stamp_req.Write(better_checksum, 0, better_checksum.Length);
-                stamp_req.Write(better_nonce_val, 0, better_nonce_val.Length);
+                stamp_req.Write(hashedMessage, 0, hashedMessage.Length);
+                stamp_req.Write(nonce, 0, nonce.Length);
                 output = stamp_req.ToArray();
             }
 
@@ -112,18 +112,18 @@ namespace VelvoBex
                 try
                 {
                     //Verifico la marca temporale ricevuta.
-                    int firstSequenceTagIsPosition = ASN1DERHelper.SequenceFirstTagPosition(pkiResponse, 0);
+                    int statusInfoPosition = ASN1DERHelper.SequenceFirstTagPosition(pkiResponse, 0);
                     // TimeStampRes
-                    int PKIStatusInfoFirstTagPosition = ASN1DERHelper.SequenceFirstTagPosition(pkiResponse, firstSequenceTagIsPosition);
+                    int PKIStatusInfoFirstTagPosition = ASN1DERHelper.SequenceFirstTagPosition(pkiResponse, statusInfoPosition);
                     switch (pkiResponse[PKIStatusInfoFirstTagPosition + 2])
                     {
                         case 0: // granted
                         case 1: // grantedWithMods
                             // timeStampToken
-                            int reply_startval = ASN1DERHelper.NextTagPosition(pkiResponse, firstSequenceTagIsPosition);
+                            int timeStampTokenPosition = ASN1DERHelper.NextTagPosition(pkiResponse, statusInfoPosition);
                             //Estrazione marca temporale.
-                            byte[] timestamp = new byte[ASN1DERHelper.TagLength(pkiResponse, reply_startval)];
-                            Array.Copy(pkiResponse, reply_startval, timestamp,0, timestamp.Length);
+                            byte[] timestamp = new byte[ASN1DERHelper.TagLength(pkiResponse, timeStampTokenPosition)];
+                            Array.Copy(pkiResponse, timeStampTokenPosition, timestamp,0, timestamp.Length);
                             //Verifica marca temporale.
                             SignedCms timestampCms = new SignedCms();
                             timestampCms.Decode(timestamp);
@@ -131,10 +131,10 @@ namespace VelvoBex
                             if (timestampCms.SignerInfos.Count > 1)
                                 throw new CryptographicException("Il TimeStampToken non può contenere altra firma oltre a quella della TSA.");
                             byte[] tstInfo = timestampCms.ContentInfo.Content;
-                            int count_until_Nonce;
+                            int messageImprintPosition;
                             try
                             {
-                                count_until_Nonce = ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.SequenceFirstTagPosition(tstInfo, 0)));
+                                messageImprintPosition = ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.SequenceFirstTagPosition(tstInfo, 0)));
                             }
                             catch (Exception e)
                             {
@@ -143,7 +143,7 @@ namespace VelvoBex
                             int hashAlgorithmLocation;
                             try
                             {
-                                hashAlgorithmLocation = ASN1DERHelper.SequenceFirstTagPosition(tstInfo, ASN1DERHelper.SequenceFirstTagPosition(tstInfo, count_until_Nonce));
+                                hashAlgorithmLocation = ASN1DERHelper.SequenceFirstTagPosition(tstInfo, ASN1DERHelper.SequenceFirstTagPosition(tstInfo, messageImprintPosition));
                             }
                             catch (Exception e)
                             {
@@ -151,27 +151,27 @@ namespace VelvoBex
                             }
                             if (tstInfo[hashAlgorithmLocation] != 6)
                                 throw new Exception("TSTInfo mal formato, non trovato il tag hashAlgorithm.");
-                            for (int i = 0; i < SHA256.Length; i++)
+                            for (int i = 0; i < hashAlgorithm.Length; i++)
                             {
-                                if (tstInfo[hashAlgorithmLocation + i] != SHA256[i])
+                                if (tstInfo[hashAlgorithmLocation + i] != hashAlgorithm[i])
                                     throw new Exception("TSTInfo indica un hashAlgorithm differente da quello richiesto.");
                             }
-                            int hashedMessageLocation = ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.SequenceFirstTagPosition(tstInfo, count_until_Nonce));
+                            int hashedMessageLocation = ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.SequenceFirstTagPosition(tstInfo, messageImprintPosition));
                             if (tstInfo[hashedMessageLocation] != 4)
                                 throw new Exception("TSTInfo mal formato, non trovato il tag hashedMessage.");
-                            for (int i = 0; i < better_checksum.Length; i++)
+                            for (int i = 0; i < hashedMessage.Length; i++)
                             {
-                                if (tstInfo[hashedMessageLocation + i] != better_checksum[i])
+                                if (tstInfo[hashedMessageLocation + i] != hashedMessage[i])
                                     throw new Exception("TSTInfo indica un hashedMessage differente da quello inviato.");
                             }
-                            int nonceLocation = ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.NextTagPosition(tstInfo, count_until_Nonce)));
+                            int nonceLocation = ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.NextTagPosition(tstInfo, ASN1DERHelper.NextTagPosition(tstInfo, messageImprintPosition)));
                             while (nonceLocation != -1 && tstInfo[nonceLocation] != 2)
                                 nonceLocation = ASN1DERHelper.NextTagPosition(tstInfo, nonceLocation);
                             if (nonceLocation == -1)
                                 throw new Exception("TSTInfo mal formato, Nonce incluso nella richiesta ma non nella risposta.");
-                            for (int i = 0; i < better_nonce_val.Length; i++)
+                            for (int i = 0; i < nonce.Length; i++)
                             {
-                                if (tstInfo[nonceLocation + i] != better_nonce_val[i])
+                                if (tstInfo[nonceLocation + i] != nonce[i])
                                     throw new Exception("TSTInfo indica un Nonce differente da quello inviato.");
                             }
                             return timestamp;
@@ -275,10 +275,10 @@ namespace VelvoBex
             byte[] lcontent = ASN1DERHelper.DerValueLength(content.Length);
             byte[] timestamp = GetTimeStamp(content, serverURL, userName, passWord);
             byte[] ltimestamp = ASN1DERHelper.DerValueLength(timestamp.Length);
-            byte[] ltag88 = ASN1DERHelper.DerValueLength(1 + ltimestamp.Length + timestamp.Length);
-            byte[] ldatagroup = ASN1DERHelper.DerValueLength(6 + lcontent.Length + content.Length + ltag88.Length + ltimestamp.Length + timestamp.Length);
-            byte[] ltag160 = ASN1DERHelper.DerValueLength(7 + ldatagroup.Length + lcontent.Length + content.Length + ltag88.Length + ltimestamp.Length + timestamp.Length);
-            byte[] lsequence = ASN1DERHelper.DerValueLength(8 + ltag160.Length + timestampDataOID.Length + ldatagroup.Length + lcontent.Length + content.Length + ltag88.Length + ltimestamp.Length + timestamp.Length);
+            byte[] ltstEvidence = ASN1DERHelper.DerValueLength(1 + ltimestamp.Length + timestamp.Length);
+            byte[] ldatagroup = ASN1DERHelper.DerValueLength(6 + lcontent.Length + content.Length + ltstEvidence.Length + ltimestamp.Length + timestamp.Length);
+            byte[] ltag160 = ASN1DERHelper.DerValueLength(7 + ldatagroup.Length + lcontent.Length + content.Length + ltstEvidence.Length + ltimestamp.Length + timestamp.Length);
+            byte[] lsequence = ASN1DERHelper.DerValueLength(8 + ltag160.Length + timestampDataOID.Length + ldatagroup.Length + lcontent.Length + content.Length + ltstEvidence.Length + ltimestamp.Length + timestamp.Length);
             byte[] output;
             using (MemoryStream timestampData = new MemoryStream())
             {
@@ -296,7 +296,7 @@ namespace VelvoBex
                 timestampData.Write(lcontent, 0, lcontent.Length);
                 timestampData.Write(content, 0, content.Length);
                 timestampData.WriteByte(160);
-                timestampData.Write(ltag88, 0, ltag88.Length);
+                timestampData.Write(ltstEvidence, 0, ltstEvidence.Length);
                 timestampData.WriteByte(48);
                 timestampData.Write(ltimestamp, 0, ltimestamp.Length);
                 timestampData.Write(timestamp, 0, timestamp.Length);
@@ -390,14 +390,14 @@ namespace VelvoBex
             try
             {
                 if (!ASN1DERHelper.IsOID("1.2.840.113549.1.9.16.1.31", content, ASN1DERHelper.SequenceFirstTagPosition(content, 0))) throw new Exception("Il contenuto non è di tipo TimeStampData.");
-                int contentInfoPositionPosition = ASN1DERHelper.NextTagPosition(content, ASN1DERHelper.SequenceFirstTagPosition(content, 0));
-                if (contentInfoPositionPosition == -1) throw new Exception("Attributo content del contentInfo è mancante.");
-                int tstEvidencePosition = ASN1DERHelper.NextTagPosition(content, ASN1DERHelper.SequenceFirstTagPosition(content, ASN1DERHelper.ContextSpecificFirstTagPosition(content, contentInfoPositionPosition, 0)));
+                int contentInfoPosition = ASN1DERHelper.NextTagPosition(content, ASN1DERHelper.SequenceFirstTagPosition(content, 0));
+                if (contentInfoPosition == -1) throw new Exception("Attributo content del contentInfo è mancante.");
+                int tstEvidencePosition = ASN1DERHelper.NextTagPosition(content, ASN1DERHelper.SequenceFirstTagPosition(content, ASN1DERHelper.ContextSpecificFirstTagPosition(content, contentInfoPosition, 0)));
                 // Caso di stream ASN1 che contiene la marca temporale come ASN1 all'inizio.
                 if (content[tstEvidencePosition] == 22) tstEvidencePosition = ASN1DERHelper.NextTagPosition(content, tstEvidencePosition);
                 // Caso di content struttura ASN1 da omettere.
                 if (content[tstEvidencePosition] == 48) tstEvidencePosition = ASN1DERHelper.NextTagPosition(content, tstEvidencePosition);
-                // Caso di contnet da omettere.
+                // Caso di content da omettere.
                 if (content[tstEvidencePosition] == 4) tstEvidencePosition = ASN1DERHelper.NextTagPosition(content, tstEvidencePosition);
                 tstEvidencePosition = ASN1DERHelper.ContextSpecificFirstTagPosition(content, tstEvidencePosition, 0);
                 if (tstEvidencePosition == -1) throw new Exception("Attributo tstEvidence non presente.");
@@ -491,9 +491,9 @@ namespace VelvoBex
             try
             {
                 if (!ASN1DERHelper.IsOID("1.2.840.113549.1.9.16.1.31", content, ASN1DERHelper.SequenceFirstTagPosition(content, 0))) throw new CryptographicException("Il contenuto non è di tipo TimeStampData.");
-                int contentInfoPositionPosition = ASN1DERHelper.NextTagPosition(content, ASN1DERHelper.SequenceFirstTagPosition(content, 0));
-                if (contentInfoPositionPosition == -1) throw new CryptographicException("Attributo content del contentInfo è mancante.");
-                int contentContentPosition = ASN1DERHelper.SequenceFirstTagPosition(content, ASN1DERHelper.ContextSpecificFirstTagPosition(content, contentInfoPositionPosition, 0));
+                int contentInfoPosition = ASN1DERHelper.NextTagPosition(content, ASN1DERHelper.SequenceFirstTagPosition(content, 0));
+                if (contentInfoPosition == -1) throw new CryptographicException("Attributo content del contentInfo è mancante.");
+                int contentContentPosition = ASN1DERHelper.SequenceFirstTagPosition(content, ASN1DERHelper.ContextSpecificFirstTagPosition(content, contentInfoPosition, 0));
                 byte[] dataVersion = ASN1DERHelper.TagValue(content, contentContentPosition);
                 byte[] goodDataVersion = new byte[1] { 1 };
                 if (!ASN1DERHelper.Equals(dataVersion, goodDataVersion)) throw new CryptographicException("Versione del TimeStamData non supportata.");
