@@ -24,7 +24,7 @@ namespace JalreRex
 		private System.Windows.Forms.TextBox txtUser;
 		private System.Windows.Forms.Label lblProxy;
 		private System.Windows.Forms.Label lblPorta;
-		private System.Windows.Forms.Label llbDominio;
+		private System.Windows.Forms.Label lblDominio;
 		private System.Windows.Forms.Label lblUtente;
 		private System.Windows.Forms.TextBox txtPwd;
 		private System.Windows.Forms.Label lblPwd;
@@ -203,7 +203,7 @@ namespace JalreRex
             this.txtUser = new System.Windows.Forms.TextBox();
             this.lblProxy = new System.Windows.Forms.Label();
             this.lblPorta = new System.Windows.Forms.Label();
-            this.llbDominio = new System.Windows.Forms.Label();
+            this.lblDominio = new System.Windows.Forms.Label();
             this.lblUtente = new System.Windows.Forms.Label();
             this.txtPwd = new System.Windows.Forms.TextBox();
             this.lblPwd = new System.Windows.Forms.Label();
@@ -262,14 +262,14 @@ namespace JalreRex
             this.lblPorta.TabIndex = 12;
             this.lblPorta.Text = "Porta";
             // 
-            // llbDominio
+            // lblDominio
             // 
-            this.llbDominio.AutoSize = true;
-            this.llbDominio.Location = new System.Drawing.Point(11, 90);
-            this.llbDominio.Name = "llbDominio";
-            this.llbDominio.Size = new System.Drawing.Size(45, 13);
-            this.llbDominio.TabIndex = 13;
-            this.llbDominio.Text = "Dominio";
+            this.lblDominio.AutoSize = true;
+            this.lblDominio.Location = new System.Drawing.Point(11, 90);
+            this.lblDominio.Name = "lblDominio";
+            this.lblDominio.Size = new System.Drawing.Size(45, 13);
+            this.lblDominio.TabIndex = 13;
+            this.lblDominio.Text = "Dominio";
             // 
             // lblUtente
             // 
@@ -314,7 +314,7 @@ namespace JalreRex
             this.panel1.Controls.Add(this.lblPwd);
             this.panel1.Controls.Add(this.txtPwd);
             this.panel1.Controls.Add(this.lblUtente);
-            this.panel1.Controls.Add(this.llbDominio);
+            this.panel1.Controls.Add(this.lblDominio);
             this.panel1.Controls.Add(this.lblPorta);
             this.panel1.Controls.Add(this.lblProxy);
             this.panel1.Controls.Add(this.txtUser);

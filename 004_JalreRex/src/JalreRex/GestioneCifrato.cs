@@ -386,7 +386,7 @@ namespace JalreRex {
                         licmod.Livello = Convert.ToInt32(sData);
                     } catch { }
                     break;
-                case 9:
+                case C_POSSISTEMAINFORMATIVO:
                     licmod.SistemaInformativo = sData;
                     break;
                 }
@@ -481,7 +481,7 @@ namespace JalreRex {
                 case 18:
                     licinfo.IndirRivenditoreAssistenza = sData;
                     break;
-                case 19:
+                case C_POSSTATOLICENZA:
                     if (sData.ToUpper().Trim() == "SOSPESO")
                         licinfo.StatoLicenza = StatoLicCli.Sospeso;
                     if (sData.ToUpper().Trim() == "ATTIVO")
@@ -547,7 +547,7 @@ namespace JalreRex {
                 case 31:
                     licinfo.CodiceSap = sData;
                     break;
-                case 32:
+                case C_POSTIPOLICENZA:
                     licinfo.ModoUtilizzoLicenza = sData;
                     licinfo.DecrizioneLicenza = GetDesLicenza(sData);
                     break;
@@ -722,7 +722,7 @@ namespace JalreRex {
                 case 2:
                     licmodInfo.IdInterno = sData;
                     break;
-                case 3:
+                case C_POSNUMEROMODULI:
                     try {
                         licmodInfo.NumeroModuli = Convert.ToInt32(sData);
                     } catch { }
@@ -738,14 +738,14 @@ namespace JalreRex {
                 case 6:
                     licmodInfo.CodiceMarchio = sData;
                     break;
-                case 7:
+                case C_POSDATASCADENZACIFRATO:
                     if (sData.Length == 8) {
                         licmodInfo.DataScadenzaCifrato = sData.Substring(6, 2) + "/" + sData.Substring(4, 2) + "/" + sData.Substring(0, 4);
                     } else {
                         licmodInfo.DataScadenzaCifrato = sData;
                     }
                     break;
-                case 8:
+                case C_POSNOMEPRODOTTO:
                     licmodInfo.NomeProdotto = sData;
                     break;
                 case 9:

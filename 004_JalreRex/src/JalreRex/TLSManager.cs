@@ -89,8 +89,7 @@ namespace JalreRex
         {
             try
             {
-                string strUrl = string.Empty;
-                strUrl = "https://secure.license-service.example/xyamministrazione/cosmonet/cosmonet_v2.asmx";
+                string strUrl = "https://secure.license-service.example/xyamministrazione/cosmonet/cosmonet_v2.asmx";
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strUrl);
                 req.Proxy = null;
                 req.PreAuthenticate = true;

@@ -117,7 +117,7 @@ namespace vallarex.storm.BLL
 
         /// <summary>
         /// Signature: Signature: int GetLicenseVariable (char*rootPath,int VariablePos,char*Value);
-        /// Restituisce il valore di una variabile collula nella licenza di prodotto (specifico).
+        /// Restituisce il valore di una variabile contenuta nella licenza di prodotto (specifico).
         /// </summary>
         /// <param name="rootPath">Percorso di installazione del prodotto.</param>
         /// <param name="VariablePos">Posizione in cui recuperare il parametro nella licenza.</param>
@@ -128,7 +128,7 @@ namespace vallarex.storm.BLL
 
         /// <summary>
         /// Signature: int GetModuleVariableByPos (char*rootPath,int ModulePos,int VariablePos,char*Value);
-        /// Restituisce il valore di una variabile collula nella licenza di un modulo individuato attraverso la sua posizione numerica.
+        /// Restituisce il valore di una variabile contenuta nella licenza di un modulo individuato attraverso la sua posizione numerica.
         /// </summary>
         /// <param name="rootPath">Percorso di installazione del prodotto.</param>
         /// <param name="ModulePos">Numero del modulo nella licenza.</param>

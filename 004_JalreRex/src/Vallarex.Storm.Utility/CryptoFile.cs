@@ -175,7 +175,7 @@ namespace vallarex.storm.utility
                 using (FileStream fsInput = new FileStream(inputFile, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (var outFs = new CryptoStream(fsInput, transform, CryptoStreamMode.Read))
                 {
-                    int d = (fsInput.Length > 2 * 1024 * 1024 ? C_CHUNK : (int)fsInput.Length);
+                    int d = (fsInput.Length > C_CHUNK ? C_CHUNK : (int)fsInput.Length);
                     int lenghtRead = 0;
 
                     using (FileStream fsRead = new FileStream(outputFile, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
@@ -269,7 +269,7 @@ namespace vallarex.storm.utility
                 using (FileStream fsCrypt = new FileStream(inputFile, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (CryptoStream fsOut = new CryptoStream(fsCrypt, transform, CryptoStreamMode.Read))
                 {
-                    buff = new byte[fsCrypt.Length > 2 * 1024 * 1024 ? C_CHUNK : (int)fsCrypt.Length];
+                    buff = new byte[fsCrypt.Length > C_CHUNK ? C_CHUNK : (int)fsCrypt.Length];
                     using (MemoryStream fsRead = new MemoryStream())
                     {
                         int read = fsOut.Read(buff, 0, buff.Length);
@@ -301,7 +301,6 @@ namespace vallarex.storm.utility
         public bool FileDecrypt(byte[] inputFile, string key, string outputFile)
         {
             var cipher = new RijndaelManaged();
-            byte[] crypt = inputFile;
             bool result = false;
 
             try
@@ -311,10 +310,10 @@ namespace vallarex.storm.utility
                 var pdb = new PasswordDeriveBytes(key, saltBytes);
                 var transform = cipher.CreateDecryptor(pdb.GetBytes(32), pdb.GetBytes(16));
 
-                using (var inputMemory = new MemoryStream(crypt))
+                using (var inputMemory = new MemoryStream(inputFile))
                 using (var outFs = new CryptoStream(inputMemory, transform, CryptoStreamMode.Read))
                 {
-                    int d = (inputMemory.Length > 2 * 1024 * 1024 ? C_CHUNK : (int)inputMemory.Length);
+                    int d = (inputMemory.Length > C_CHUNK ? C_CHUNK : (int)inputMemory.Length);
                     int lenghtRead = 0;
 
                     using (FileStream fsRead = new FileStream(outputFile, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
@@ -355,7 +354,6 @@ namespace vallarex.storm.utility
         public byte[] FileDecrypt(byte[] inputFile, string key)
         {
             var cipher = new RijndaelManaged();
-            byte[] crypt = inputFile;
             byte[] data = null;
             try
             {
@@ -365,10 +363,10 @@ namespace vallarex.storm.utility
                 var transform = cipher.CreateDecryptor(pdb.GetBytes(32), pdb.GetBytes(16));
                 byte[] buff = null;
 
-                using (var inputMemory = new MemoryStream(crypt))
+                using (var inputMemory = new MemoryStream(inputFile))
                 using (var outFs = new CryptoStream(inputMemory, transform, CryptoStreamMode.Read))
                 {
-                    buff = new byte[inputMemory.Length > 2 * 1024 * 1024 ? C_CHUNK : (int)inputMemory.Length];
+                    buff = new byte[inputMemory.Length > C_CHUNK ? C_CHUNK : (int)inputMemory.Length];
                     using (MemoryStream fsRead = new MemoryStream())
                     {
                         int read = outFs.Read(buff, 0, buff.Length);
@@ -411,7 +409,7 @@ namespace vallarex.storm.utility
                 using (FileStream fsInput = new FileStream(inputFile, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (var outFs = new CryptoStream(fsInput, transform, CryptoStreamMode.Read))
                 {
-                    d = (fsInput.Length > 2 * 1024 * 1024 ? C_CHUNK : (int)fsInput.Length);
+                    d = (fsInput.Length > C_CHUNK ? C_CHUNK : (int)fsInput.Length);
                     int lenghtRead = 0;
 
                     using (FileStream fsRead = new FileStream(outputFile, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
